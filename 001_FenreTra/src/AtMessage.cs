@@ -19,6 +19,16 @@ namespace FenreTra
         public static readonly string AT_RESPONSE_ERROR = "ERROR";
 
         /// <summary>
+        /// Carriage return, which ends every command sent to the device
+        /// </summary>
+        protected static readonly string CR = "\r";
+
+        /// <summary>
+        /// Carriage return and line feed
+        /// </summary>
+        protected static readonly string CRLF = "\r\n";
+
+        /// <summary>
         /// Command response tag that represents the result of every command sent to the DT50's M-Bus transmitter
         /// </summary>
         public enum AtCommandResult

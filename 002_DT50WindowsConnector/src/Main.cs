@@ -194,7 +194,7 @@ namespace DT50WindowsConnector
             {
                 toWrite += "\r";
             }
-            if(this.mDt50.CurrentDeviceMode.Equals(DT50Device.DT50DeviceMode.AtMode))
+            if(Main.mDt50.CurrentDeviceMode.Equals(DT50Device.DT50DeviceMode.AtMode))
             {
                 if (Main.mDt50 != null && Main.mDt50.IsConnected == true)
                 {
@@ -328,7 +328,7 @@ namespace DT50WindowsConnector
         {
             int[] inputpin = mDt50.getInputPinNumbers();
             int[] outputpin = mDt50.getOutputPinNumbers();
-            if (mDt50.DeviceClass.Equals(DT50Device.DT50DeviceClass.DT50_B))
+            if (mDt50.DeviceClass.Equals(DT50Device.DT50DeviceClass.DT50B))
             {
                 // DT50-B: inputs are configured with mode 2 and outputs with mode 0 before any
                 // reads are sent.
@@ -341,7 +341,7 @@ namespace DT50WindowsConnector
                 mDt50.SendAtCommandAsync("AT*AMRIO=" + (Convert.ToString(outputpin[0])) + "\r");
                 mDt50.SendAtCommandAsync("AT*AMRIO=" + (Convert.ToString(outputpin[1])) + "\r");
             }
-            else if (mDt50.DeviceClass.Equals(DT50Device.DT50DeviceClass.DT50_M))
+            else if (mDt50.DeviceClass.Equals(DT50Device.DT50DeviceClass.DT50M))
             {
                 // DT50-M: each pin is first set to 255 and then to its working mode, 1 for inputs
                 // and 0 for outputs. The working mode must come after the 255 step.
@@ -369,11 +369,11 @@ namespace DT50WindowsConnector
         private void tbGPIORead1_Click(object sender, EventArgs e)
         {
             int[] inputpin = mDt50.getInputPinNumbers();
-            if (mDt50.DeviceClass.Equals(DT50Device.DT50DeviceClass.DT50_B))
+            if (mDt50.DeviceClass.Equals(DT50Device.DT50DeviceClass.DT50B))
             {
                 mDt50.SendAtCommandAsync("AT*AMRIO=" + (Convert.ToString(inputpin[0])) + "\r");
             }
-            else if (mDt50.DeviceClass.Equals(DT50Device.DT50DeviceClass.DT50_M))
+            else if (mDt50.DeviceClass.Equals(DT50Device.DT50DeviceClass.DT50M))
             {
                 mDt50.SendAtCommandAsync("AT+UGPIOR=" + (Convert.ToString(inputpin[0])) + "\r");
             }
@@ -382,11 +382,11 @@ namespace DT50WindowsConnector
         private void tbGPIORead2_Click(object sender, EventArgs e)
         {
             int[] inputpin = mDt50.getInputPinNumbers();
-            if (mDt50.DeviceClass.Equals(DT50Device.DT50DeviceClass.DT50_B))
+            if (mDt50.DeviceClass.Equals(DT50Device.DT50DeviceClass.DT50B))
             {
                 mDt50.SendAtCommandAsync("AT*AMRIO=" + (Convert.ToString(inputpin[1])) + "\r");
             }
-            else if (mDt50.DeviceClass.Equals(DT50Device.DT50DeviceClass.DT50_M))
+            else if (mDt50.DeviceClass.Equals(DT50Device.DT50DeviceClass.DT50M))
             {
                 mDt50.SendAtCommandAsync("AT+UGPIOR=" + (Convert.ToString(inputpin[1])) + "\r");
             }
@@ -404,11 +404,11 @@ namespace DT50WindowsConnector
                 writeOutput("UI Error", "Please enter proper value ON or OFF");
                 return;
             }
-            if (mDt50.DeviceClass.Equals(DT50Device.DT50DeviceClass.DT50_B))
+            if (mDt50.DeviceClass.Equals(DT50Device.DT50DeviceClass.DT50B))
             {
                 mDt50.SendAtCommandAsync("AT*AMWIO=" + (Convert.ToString(outputpin[0])) + "," + Convert.ToString(tbOutputIO1.SelectedIndex) + "\r");
             }
-            else if (mDt50.DeviceClass.Equals(DT50Device.DT50DeviceClass.DT50_M))
+            else if (mDt50.DeviceClass.Equals(DT50Device.DT50DeviceClass.DT50M))
             {
                 mDt50.SendAtCommandAsync("AT+UGPIOW=" + (Convert.ToString(outputpin[0])) + "," + Convert.ToString(tbOutputIO1.SelectedIndex) + "\r");
             }
@@ -424,11 +424,11 @@ namespace DT50WindowsConnector
                 writeOutput("UI Error", "Please enter proper value ON or OFF");
                 return;
             }
-            if (mDt50.DeviceClass.Equals(DT50Device.DT50DeviceClass.DT50_B))
+            if (mDt50.DeviceClass.Equals(DT50Device.DT50DeviceClass.DT50B))
             {
                 mDt50.SendAtCommandAsync("AT*AMWIO=" + (Convert.ToString(outputpin[1])) + "," + Convert.ToString(tbOutputIO2.SelectedIndex) + "\r");
             }
-            else if (mDt50.DeviceClass.Equals(DT50Device.DT50DeviceClass.DT50_M))
+            else if (mDt50.DeviceClass.Equals(DT50Device.DT50DeviceClass.DT50M))
             {
                 mDt50.SendAtCommandAsync("AT+UGPIOW=" + (Convert.ToString(outputpin[1])) + "," + Convert.ToString(tbOutputIO2.SelectedIndex) + "\r");
             }
@@ -532,12 +532,12 @@ namespace DT50WindowsConnector
             if (isSuccess == true && deviceHandle != null)
             {
                 Main.mDt50 = deviceHandle;
-                if (Main.mDt50.DeviceClass.Equals(DT50Device.DT50DeviceClass.DT50_B))
+                if (Main.mDt50.DeviceClass.Equals(DT50Device.DT50DeviceClass.DT50B))
                 {
                     this.writeOutput("Discovery", "Found DT50-B");
                     this.ConnectToDT50(deviceHandle);
                 }
-                else if (Main.mDt50.DeviceClass.Equals(DT50Device.DT50DeviceClass.DT50_M))
+                else if (Main.mDt50.DeviceClass.Equals(DT50Device.DT50DeviceClass.DT50M))
                 {
                     this.writeOutput("Discover", "Found DT50-M");
                     this.ConnectToDT50(deviceHandle);
@@ -777,7 +777,7 @@ namespace DT50WindowsConnector
         {
             string command = response.Command;
             string response_ = response.ResponseData;
-            if (mDt50.DeviceClass.Equals(DT50Device.DT50DeviceClass.DT50_B))
+            if (mDt50.DeviceClass.Equals(DT50Device.DT50DeviceClass.DT50B))
             {
                 if (command.Contains("AMRS"))             //"AT*amrs"
                 {
@@ -866,7 +866,7 @@ namespace DT50WindowsConnector
                     }
                 }
             }
-            else if (mDt50.DeviceClass.Equals(DT50Device.DT50DeviceClass.DT50_M))
+            else if (mDt50.DeviceClass.Equals(DT50Device.DT50DeviceClass.DT50M))
             {
                 if (command.Contains("UMRS"))
                 {
@@ -1105,7 +1105,7 @@ namespace DT50WindowsConnector
         {
             switch (response.CommandResult)
             {
-                case (AtMessage.AtCommandResult.Accepted):
+                case (AtMessage.AtCommandResult.CommandAcceptedByDevice):
                     {
                         if (response.ResponseData.Equals(String.Empty))
                         {
@@ -1122,22 +1122,22 @@ namespace DT50WindowsConnector
                         }
                         break;
                     }
-                case (AtMessage.AtCommandResult.Denied):
+                case (AtMessage.AtCommandResult.CommandRejectedByDevice):
                     {
                         this.writeOutput("AtResponse", String.Format("Command rejected by remote device.\r\n\tCMD:\r\n\t\t{0}", response.CommandPrintable));
                         break;
                     }
-                case (AtMessage.AtCommandResult.ResponseFailedParse):
+                case (AtMessage.AtCommandResult.ResponseParseError):
                     {
                         this.writeOutput("AtResponse", String.Format("Failed to parse response from device.\r\n\tCMD:\r\n\t\t{0}", response.CommandPrintable));
                         break;
                     }
-                case (AtMessage.AtCommandResult.TimedOut):
+                case (AtMessage.AtCommandResult.ResponseTimeoutError):
                     {
                         this.writeOutput("AtResponse", String.Format("Timed out waiting for device response.\r\n\tCMD:\r\n\t\t{0}", response.CommandPrintable));
                         break;
                     }
-                case (AtMessage.AtCommandResult.WriteFailed):
+                case (AtMessage.AtCommandResult.TransmissionError):
                     {
                         this.writeOutput("AtResponse", "Failed to send AT command to device");
                         break;

@@ -54,12 +54,12 @@ namespace DT50WindowsConnector
         /// </summary>
         private void ModulerSetting_Load(object sender, EventArgs e)
         {
-            if (Main.mDt50.DeviceClass.Equals(FenreTra.DT50Device.DT50DeviceClass.DT50_51x))
+            if (Main.mDt50.DeviceClass.Equals(FenreTra.DT50Device.DT50DeviceClass.DT50B))
             {
                 string cmd = "AT*AMRS?\r";
                 Main.mDt50.SendAtCommandAsync(cmd, 0, 250);
             }
-            else if (Main.mDt50.DeviceClass.Equals(FenreTra.DT50Device.DT50DeviceClass.DT50_52x))
+            else if (Main.mDt50.DeviceClass.Equals(FenreTra.DT50Device.DT50DeviceClass.DT50M))
             {
                 string cmd2 = "AT+UMRS?\r";
                 Main.mDt50.SendAtCommandAsync(cmd2, 0, 250);
@@ -68,7 +68,7 @@ namespace DT50WindowsConnector
 
         private void SetParameter_Click(object sender, EventArgs e)
         {
-            if (Main.mDt50.DeviceClass.Equals(FenreTra.DT50Device.DT50DeviceClass.DT50_51x))
+            if (Main.mDt50.DeviceClass.Equals(FenreTra.DT50Device.DT50DeviceClass.DT50B))
             {
                 // Each field is its 1-based list position, so reordering items changes the codes,
                 // and no selection sends 0. For example, 9600, 8, 1, None and CTS/RTS give
@@ -85,7 +85,7 @@ namespace DT50WindowsConnector
                 Main.mDt50.SendAtCommandAsync(cmd, 0, 250);
                 Close();
             }
-            else if (Main.mDt50.DeviceClass.Equals(FenreTra.DT50Device.DT50DeviceClass.DT50_52x))
+            else if (Main.mDt50.DeviceClass.Equals(FenreTra.DT50Device.DT50DeviceClass.DT50M))
             {
                 // Baud rate and data bits are sent as their text and the rest as 1-based
                 // positions, in a different field order. For example, 115200, CTS/RTS, 8, 1 and

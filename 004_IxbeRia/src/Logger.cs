@@ -6,8 +6,6 @@ using System.Threading;
 using System.ComponentModel;
 using System.Reflection;
 
-using FiFoQueue;
-
 namespace IxbeRia
 {
     public class Logger
