@@ -61,7 +61,11 @@ namespace FenreTra
             try
             {
                 // clear any char buffered on the port
-                mPort.ReadExisting();
+                try
+                {
+                    mPort.ReadExisting();
+                }
+                catch (TimeoutException) { }
 
                 // Pause for silence
                 System.Threading.Thread.Sleep(mAtEscapeSilenceMs);

@@ -1144,10 +1144,12 @@ namespace FenreTra
                 {
                     if (args.DiscoveredClass.Equals(DT50DeviceClass.DT50B))
                     {
-                        // The handle is built without serial settings, so its worker uses defaults
-                        // if the port has to be opened again.
-                        DT50Device deviceHandle = new DT50B(args.Port);
+                        // The handle keeps the search's serial settings (none for a Bluetooth COM
+                        // port, where its worker uses defaults) and escape sequence.
+                        DT50Device deviceHandle = new DT50B(args.Port, args.SerialSettings);
                         deviceHandle.UpdateModelType(args.DiscoveredModel);
+                        deviceHandle.mAtEscapeSeq = mAtEscapeSeq;
+                        deviceHandle.mAtEscapeSilenceMs = mAtEscapeSilenceMs;
 
                         if (args.StayInAtMode)
                         {
@@ -1161,8 +1163,10 @@ namespace FenreTra
                     }
                     else if (args.DiscoveredClass.Equals(DT50DeviceClass.DT50M))
                     {
-                        DT50Device deviceHandle = new DT50M(args.Port);
+                        DT50Device deviceHandle = new DT50M(args.Port, args.SerialSettings);
                         deviceHandle.UpdateModelType(args.DiscoveredModel);
+                        deviceHandle.mAtEscapeSeq = mAtEscapeSeq;
+                        deviceHandle.mAtEscapeSilenceMs = mAtEscapeSilenceMs;
 
                         if (args.StayInAtMode)
                         {
@@ -1519,7 +1523,11 @@ namespace FenreTra
                             if (atMessageSent != null)
                             {
                                 //clear the serial input buffer to ignore any spontaneous events that have arrived
-                                mPort.ReadExisting();
+                                try
+                                {
+                                    mPort.ReadExisting();
+                                }
+                                catch (TimeoutException) { }
 
                                 //send the command to the device
                                 mPort.Write(atMessageSent.Command);

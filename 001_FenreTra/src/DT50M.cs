@@ -41,7 +41,11 @@ namespace FenreTra
             {
                 // Drop any bytes already buffered so the reply read below starts with the escape
                 // response, not stale data.
-                mPort.ReadExisting();
+                try
+                {
+                    mPort.ReadExisting();
+                }
+                catch (TimeoutException) { }
                 // The escape sequence is only sent between two silent gaps of mAtEscapeSilenceMs,
                 // before and after the write.
                 Thread.Sleep(mAtEscapeSilenceMs);
@@ -79,7 +83,11 @@ namespace FenreTra
         {
             try
             {
-                mPort.ReadExisting();
+                try
+                {
+                    mPort.ReadExisting();
+                }
+                catch (TimeoutException) { }
                 AtMessage_M message = AtMessage_M.Create_EnterDataMode();
                 mPort.Write(message.Command);
                 DateTime start = DateTime.Now;
