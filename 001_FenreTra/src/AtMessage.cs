@@ -171,10 +171,9 @@ namespace FenreTra
             string result = "";
             foreach (char c in withNonprintableChars)
             {
-                // Codes below 32 and from 126 upward are escaped, so '~' (126) is escaped as well.
-                // For example, a carriage return becomes <0x0D> and "OK\r\n" prints as
-                // OK<0x0D><0x0A>.
-                if (c < 32 || c >= 126)
+                // Codes below 32 and above 126 are escaped; '~' (126) is printable. For example,
+                // a carriage return becomes <0x0D> and "OK\r\n" prints as OK<0x0D><0x0A>.
+                if (c < 32 || c > 126)
                 {
                     // Builds the result by repeated concatenation, so the cost grows with the
                     // square of the input length. A null argument throws when the loop starts.

@@ -664,16 +664,16 @@ namespace DT50WindowsConnector
 
         /// <summary>
         /// Expands backslash escapes typed in the send box. The text is split on '\' and only the
-        /// first character of each piece is read as the escape letter; the rest of the piece is
-        /// copied unchanged. Example: "ATI\r" gives "ATI" followed by CR.
+        /// first character of each piece after a backslash is read as the escape letter; the rest
+        /// of the piece is copied unchanged. Example: "ATI\r" gives "ATI" followed by CR.
         /// </summary>
         protected string SparseString(string data)
         {
-            // Every piece, including the one before the first backslash, goes through the escape
-            // switch, so a piece's leading r, n or x is always taken as an escape letter.
+            // The text before the first backslash is sent as typed. Every later piece goes through
+            // the escape switch, so its leading r, n or x is taken as an escape letter.
             string[] sp = data.Split('\\');
-            string sendback = "";
-            foreach (string d in sp)
+            string sendback = sp[0];
+            foreach (string d in sp.Skip(1))
             {
                 int k = 0;
                 if (d.Length > 0)
@@ -760,7 +760,7 @@ namespace DT50WindowsConnector
                 else
                 {
                     // An empty piece is written back as one backslash. An empty piece comes from a
-                    // doubled backslash or a backslash at either end, so "a\\b" becomes "a\b".
+                    // doubled backslash or a trailing backslash, so "a\\b" becomes "a\b".
                     sendback += "\\";
                 }
             }
