@@ -222,13 +222,12 @@ namespace FenreTra
                     mConnectionWorker.ProgressChanged += Connection_ProgressEvent;
                 }
 
-                // The worker is started before the state moves to Connecting, so the Connected
-                // report from the worker is queued to this thread and can only arrive after
-                // Connecting has been raised.
-                mConnectionWorker.RunWorkerAsync();
-
                 //notify that we are attempting to connect
                 UpdateConnectionState(DT50ConnectionState.Connecting);
+
+                // The state moves to Connecting before the worker starts, so the Connected report
+                // from the worker comes after it, even where no message loop queues that report.
+                mConnectionWorker.RunWorkerAsync();
 
                 return true;
             }
@@ -1180,7 +1179,9 @@ namespace FenreTra
                     }
                     else
                     {
-                        nofityFindComplete(false, null, "Cannot Determine Device Class");
+                        // A search that ended on an error hands that error on; a device that
+                        // refused both command sets has no class.
+                        nofityFindComplete(false, null, args.ErrorMessage.Equals("Success") ? "Cannot Determine Device Class" : args.ErrorMessage);
                     }
                 }
                 else
@@ -1341,6 +1342,7 @@ namespace FenreTra
                 AtMessage.ParseState result = AtMessage.ParseState.Incomplete;
 
                 bool requestInProgress = false;
+                ModeTransitionArgs request = null;
 
                 // A port that is already open keeps its current settings; the serial settings and
                 // the 500 ms read timeout are applied only when this worker opens it.
@@ -1390,6 +1392,7 @@ namespace FenreTra
                         {
                             requestInProgress = true;
                             modeRequested = mRequestModeTransition.RequestedMode;
+                            request = mRequestModeTransition;
                         }
                     }
 
@@ -1397,8 +1400,10 @@ namespace FenreTra
                     {
                         // The request object stays set until the progress handler clears it on the
                         // UI side, so this loop sees the same request on several passes; the
-                        // InProgress flag makes sure the transition runs only once per request.
-                        if (!mRequestModeTransition.InProgress)
+                        // InProgress flag makes sure the transition runs only once per request. The
+                        // flag is read on the request taken under the lock, since the handler may
+                        // clear the field meanwhile.
+                        if (!request.InProgress)
                         {
                             mRequestModeTransition.InProgress = true;
 

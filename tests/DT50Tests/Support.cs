@@ -40,14 +40,21 @@ namespace DT50Tests
             marshal = created;
         }
 
+        /// <summary>Runs func on the UI thread; fails, rather than hangs, when a dialog blocks it.</summary>
         public static T Call<T>(Func<T> func)
         {
-            return (T)marshal.Invoke(func);
+            IAsyncResult result = marshal.BeginInvoke(func);
+            Assert.True(result.AsyncWaitHandle.WaitOne(30000), "The UI thread is blocked");
+            return (T)marshal.EndInvoke(result);
         }
 
         public static void Do(Action action)
         {
-            marshal.Invoke(action);
+            Call(() =>
+            {
+                action();
+                return true;
+            });
         }
 
         /// <summary>Starts an action that may open a modal dialog, without waiting for it.</summary>
@@ -75,7 +82,7 @@ namespace DT50Tests
             T found = null;
             WaitFor(() => (found = Application.OpenForms.OfType<T>().FirstOrDefault(
                 f => f.Visible && (typeName == null || f.GetType().Name == typeName))) != null);
-            Assert.NotNull(found);
+            Assert.True(found != null, string.Join(",", Call(() => Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name + ":" + f.Visible).ToArray())));
             return found;
         }
 
@@ -178,9 +185,10 @@ namespace DT50Tests
             return Ui.Field<T>(Form, name);
         }
 
+        /// <summary>The log pane's text, without carriage returns.</summary>
         public string Log
         {
-            get { return Ui.Call(() => Get<RichTextBox>("tbOutput").Text); }
+            get { return Ui.Call(() => Get<RichTextBox>("tbOutput").Text.Replace("\r", "")); }
         }
 
         public void Click(string name)
@@ -201,7 +209,7 @@ namespace DT50Tests
 
         public bool WaitForLog(string text, double seconds = 15)
         {
-            return Ui.WaitFor(() => Get<RichTextBox>("tbOutput").Text.Contains(text), seconds);
+            return Ui.WaitFor(() => Get<RichTextBox>("tbOutput").Text.Replace("\r", "").Contains(text.Replace("\r", "")), seconds);
         }
 
         public void Choose(string comboName, string item)
@@ -246,7 +254,7 @@ namespace DT50Tests
                 Ui.Do(() => Main.mDt50.Disconnect());
                 Ui.WaitFor(() => !Main.mDt50.IsConnected);
             }
-            Ui.Do(() => Form.Close());
+            Ui.Do(() => Form.Dispose());
             Main.mDt50 = null;
         }
     }
