@@ -37,7 +37,7 @@ namespace DT50WindowsConnector
             this.lVersion.AutoSize = true;
             this.lVersion.Location = new System.Drawing.Point(24, 44);
             this.lVersion.Name = "lVersion";
-            this.lVersion.Text = "Version " + Application.ProductVersion;
+            this.lVersion.Text = "Version " + typeof(About).Assembly.GetName().Version;
             this.bOK.Location = new System.Drawing.Point(96, 76);
             this.bOK.Name = "bOK";
             this.bOK.Size = new System.Drawing.Size(75, 25);
