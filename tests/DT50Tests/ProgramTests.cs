@@ -275,7 +275,7 @@ namespace DT50Tests
                 Ui.Do(() =>
                 {
                     dialog.BlueToothBaudrate.SelectedItem = "9600";
-                    dialog.BlueToothParity.SelectedItem = "Even";
+                    dialog.BlueToothParity.SelectedItem = "Odd";
                     dialog.BlueToothFlow.SelectedItem = "None";
                     Ui.Field<Button>(dialog, "SetParameter").PerformClick();
                 });
@@ -285,7 +285,7 @@ namespace DT50Tests
                 window.Click("serialBlueToothSettingsToolStripMenuItem");
                 ModuleSetting again = Ui.WaitForForm<ModuleSetting>();
                 Assert.True(Ui.WaitFor(() => again.BlueToothBaudrate.Text == "9600"), window.Log);
-                Assert.Equal("Even None", Ui.Call(() => again.BlueToothParity.Text + " " + again.BlueToothFlow.Text));
+                Assert.Equal("Odd None", Ui.Call(() => again.BlueToothParity.Text + " " + again.BlueToothFlow.Text));
                 Ui.Do(() => Ui.Field<Button>(again, "CancelSetting").PerformClick());
                 Assert.False(Ui.Call(() => again.Visible));
             }

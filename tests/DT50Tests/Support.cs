@@ -254,8 +254,16 @@ namespace DT50Tests
                 Ui.Do(() => Main.mDt50.Disconnect());
                 Ui.WaitFor(() => !Main.mDt50.IsConnected);
             }
-            Ui.Do(() => Form.Dispose());
+            // The window and any dialog a failed test left open.
+            Ui.Do(() =>
+            {
+                foreach (Form open in Application.OpenForms.Cast<Form>().ToArray())
+                {
+                    open.Dispose();
+                }
+            });
             Main.mDt50 = null;
+            Main.serialPortPara = null;
         }
     }
 }
