@@ -112,7 +112,6 @@ class Module:
 
     def command(self, command):
         """Returns the data lines of an accepted command, or None for ERROR."""
-        prefix = "+" if self.family == "M" else "*"
         if command in ("AT", "AT&W") or command == ("ATO" if self.family == "M" else "AT*ADDM"):
             return []
         if self.family == "M":
@@ -148,8 +147,8 @@ class Module:
                     return None
                 level = self.levels.get(pin, 0)
                 if self.family == "M":
-                    return ["%sUGPIOR:%d,%d" % (prefix, pin, level)]
-                return ["%sAMRIO:%d" % (prefix, level)]
+                    return ["+UGPIOR:%d,%d" % (pin, level)]
+                return ["*AMRIO:%d" % level]
             if command.startswith(write):
                 pin, level = [int(field) for field in command[len(write):].split(",")]
                 if self.pin_modes.get(pin) != OUTPUT_MODE[self.family] or level not in (0, 1):
