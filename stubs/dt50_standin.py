@@ -13,7 +13,7 @@ In AT mode it echoes each command line, then answers with data lines and OK, or 
 keeps its GPIO pin modes and levels, its UART settings and its mode while it runs.
 
 Usage: dt50_standin.py [--model NINA-B3|NINA-W1|ODIN-W2|OBS421] [--link /dev/ttyUSB50]
-                       [--input PIN=LEVEL ...] [--escape ///] [--guard 0.5]
+                       [--input PIN=LEVEL ...] [--escape ///] [--guard 0.5] [--no-ok COMMAND ...]
 It prints "ready LINK" once the link is there, and removes the link when it is stopped.
 """
 import argparse
@@ -39,6 +39,7 @@ class Module:
         self.version = options.version
         self.bt_address = options.bt
         self.wifi_address = options.wifi
+        self.no_ok = options.no_ok
         self.escape = options.escape.encode()
         self.guard = options.guard
         self.port = port
@@ -103,7 +104,7 @@ class Module:
             if answer is None:
                 self.send(command, "ERROR")
             else:
-                self.send(command, *answer, "OK")
+                self.send(command, *answer, *([] if command in self.no_ok else ["OK"]))
                 if command in ("ATO", "AT*ADDM"):
                     self.at_mode = False
 
@@ -176,6 +177,7 @@ def main():
                         help="level of an input pin, as PIN=LEVEL")
     parser.add_argument("--escape", default="///")
     parser.add_argument("--guard", type=float, default=0.5, help="seconds of silence around the escape")
+    parser.add_argument("--no-ok", action="append", default=[], help="a command answered without its OK line")
     options = parser.parse_args()
 
     master, slave = pty.openpty()

@@ -204,6 +204,10 @@ namespace FenreTra
         protected string mResponseData = "";
         protected int mSenderId = 0;
         /// <summary>
+        /// How long the connection worker waits for this command's response, set when it is queued
+        /// </summary>
+        internal int mResponseTimeoutMs = 0;
+        /// <summary>
         /// Starts as TransmissionError, so a message that was never sent or parsed reports a
         /// transmission error.
         /// </summary>

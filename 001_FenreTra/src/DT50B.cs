@@ -43,6 +43,7 @@ namespace FenreTra
             // The message is built outside the lock, and the lock is held only for the list add.
             // Every other access to mCommandQueue must lock on the same list.
             AtMessage cmd = new AtMessage_B(command, senderId);
+            cmd.mResponseTimeoutMs = mAtResponseTimeoutMs;
             lock (mCommandQueue)
             {
                 mCommandQueue.Add(cmd);

@@ -380,12 +380,12 @@ namespace FenreTra
         #region module info storage
 
         /// <summary>
-        /// These fields are static, so the version and addresses are shared by all instances; a
-        /// later search overwrites what an earlier device reported.
+        /// Each instance keeps what the search that found it read; a later search leaves them as
+        /// they are.
         /// </summary>
-        protected static string mSoftwareVersion = string.Empty;
-        protected static string mBlueToothAddr = string.Empty;
-        protected static string mWifiMACAddr = string.Empty;
+        protected string mSoftwareVersion = string.Empty;
+        protected string mBlueToothAddr = string.Empty;
+        protected string mWifiMACAddr = string.Empty;
 
         #endregion
         #endregion
@@ -484,6 +484,11 @@ namespace FenreTra
 
             protected int mAtEscapeSilenceMs = DT50_DEFAULT_AT_ESCAPESILENCE_MS;
             protected string mAtEscapeSeq = DT50_DEFAULT_AT_ESCSEQ;
+
+            // What the current search reads, handed to the handle it creates.
+            protected string mSoftwareVersion = string.Empty;
+            protected string mBlueToothAddr = string.Empty;
+            protected string mWifiMACAddr = string.Empty;
 
             public DT50Finder()
             { }
@@ -636,6 +641,7 @@ namespace FenreTra
                 }
                 else
                 {
+                    mSoftwareVersion = mBlueToothAddr = mWifiMACAddr = string.Empty;
                     try
                     {
                         try    //finally block
@@ -985,9 +991,7 @@ namespace FenreTra
                                     {
                                         throw new Exception("Parse Error when reading Mode_M");
                                     }
-                                    // Unlike the other loops, this one checks the timeout only
-                                    // while the echo has not been recognised, and the model line
-                                    // is read only after the echo has been seen.
+                                    // The model line is read only after the echo has been seen.
                                     if (result.Equals(AtMessage.ParseState.RecCmd))
                                     {
                                         try
@@ -1052,7 +1056,7 @@ namespace FenreTra
                                             args.SetModelType(DT50ModelType.NINA_B31x);
                                         }
                                     }
-                                    else if (DateTime.Now - startTime >= TimeSpan.FromMilliseconds(DT50_AT_CHECK_TIMEOUT_MS))
+                                    if (DateTime.Now - startTime >= TimeSpan.FromMilliseconds(DT50_AT_CHECK_TIMEOUT_MS))
                                     {
                                         throw new Exception("Timeout when reading Version_M");
                                     }
@@ -1149,6 +1153,9 @@ namespace FenreTra
                         deviceHandle.UpdateModelType(args.DiscoveredModel);
                         deviceHandle.mAtEscapeSeq = mAtEscapeSeq;
                         deviceHandle.mAtEscapeSilenceMs = mAtEscapeSilenceMs;
+                        deviceHandle.mSoftwareVersion = mSoftwareVersion;
+                        deviceHandle.mBlueToothAddr = mBlueToothAddr;
+                        deviceHandle.mWifiMACAddr = mWifiMACAddr;
 
                         if (args.StayInAtMode)
                         {
@@ -1166,6 +1173,9 @@ namespace FenreTra
                         deviceHandle.UpdateModelType(args.DiscoveredModel);
                         deviceHandle.mAtEscapeSeq = mAtEscapeSeq;
                         deviceHandle.mAtEscapeSilenceMs = mAtEscapeSilenceMs;
+                        deviceHandle.mSoftwareVersion = mSoftwareVersion;
+                        deviceHandle.mBlueToothAddr = mBlueToothAddr;
+                        deviceHandle.mWifiMACAddr = mWifiMACAddr;
 
                         if (args.StayInAtMode)
                         {
@@ -1401,11 +1411,11 @@ namespace FenreTra
                         // The request object stays set until the progress handler clears it on the
                         // UI side, so this loop sees the same request on several passes; the
                         // InProgress flag makes sure the transition runs only once per request. The
-                        // flag is read on the request taken under the lock, since the handler may
+                        // request taken under the lock is used throughout, since the handler may
                         // clear the field meanwhile.
                         if (!request.InProgress)
                         {
-                            mRequestModeTransition.InProgress = true;
+                            request.InProgress = true;
 
                             //start a mode transition operation
                             bool success = false;
@@ -1434,17 +1444,17 @@ namespace FenreTra
 
                             if (success)
                             {
-                                mRequestModeTransition.ModeTransitionSuccessful();
+                                request.ModeTransitionSuccessful();
                             }
                             else
                             {
-                                mRequestModeTransition.ModeTransitionFailed("Unknown Reason");
+                                request.ModeTransitionFailed("Unknown Reason");
                             }
 
                             // The request is handed to the progress handler, which applies the new
                             // mode and then nulls mRequestModeTransition; only after that can
                             // EnterDataModeAsync or EnterATModeAsync accept another request.
-                            bw.ReportProgress(WORKER_EVENT_MODETRANSRESULT, mRequestModeTransition);
+                            bw.ReportProgress(WORKER_EVENT_MODETRANSRESULT, request);
                         }
                     }
                     else
@@ -1561,10 +1571,9 @@ namespace FenreTra
                                         result = atMessageSent.parseResponse(mLastSerialData);
                                     }
 
-                                    // The limit comes from mAtResponseTimeoutMs, which each
-                                    // SendAtCommandAsync call overwrites; a command queued earlier
-                                    // is timed with the value from the most recent call.
-                                    if (DateTime.Now - startTime >= TimeSpan.FromMilliseconds(mAtResponseTimeoutMs))
+                                    // The limit is the timeout given when this command was
+                                    // queued.
+                                    if (DateTime.Now - startTime >= TimeSpan.FromMilliseconds(atMessageSent.mResponseTimeoutMs))
                                     {
                                         atMessageSent.responseTimedOut();
                                         result = AtMessage.ParseState.Timeout;

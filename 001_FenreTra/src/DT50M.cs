@@ -29,6 +29,7 @@ namespace FenreTra
         protected override void QueueAtCommand(string command, int senderId)
         {
             AtMessage message = new AtMessage_M(command, senderId);
+            message.mResponseTimeoutMs = mAtResponseTimeoutMs;
             lock (mCommandQueue)
             {
                 mCommandQueue.Add(message);

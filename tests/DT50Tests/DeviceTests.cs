@@ -95,12 +95,15 @@ namespace DT50Tests
             using (StandIn module = new StandIn("NINA-B3", extra: ShortEscape))
             {
                 string error;
+                Dt50SerialSettings settings = new Dt50SerialSettings(19200, Handshake.None, 8, StopBits.One, Parity.None);
                 DT50Device device = Find(ShortEscapeFinder(), finder => search == "serial port"
-                    ? finder.FindDt50Async_SerialPort(new SerialPort(module.Port), new Dt50SerialSettings(), stayInAtMode)
+                    ? finder.FindDt50Async_SerialPort(new SerialPort(module.Port), settings, stayInAtMode)
                     : finder.FindDT50Async_BluetoothCom(new SerialPort(module.Port), stayInAtMode), out error);
                 Assert.True(device != null, error);
                 Assert.Equal(DT50Device.DT50DeviceClass.DT50M, device.DeviceClass);
                 Connect(device);
+                // The handle reopens the port with the search's settings (the defaults for a Bluetooth COM port).
+                Assert.Equal(search == "serial port" ? 19200 : 115200, device.port.BaudRate);
                 if (stayInAtMode)
                 {
                     Assert.Equal(DT50Device.DT50DeviceMode.AtMode, device.CurrentDeviceMode);
@@ -170,6 +173,14 @@ namespace DT50Tests
                 Assert.Equal(DT50Device.DT50ModelType.NINA_W15x, device.ModuleType);
                 Assert.Equal(new[] { "3.0.1", "0012F3000A0B", "0012F3000A0C" }, new[] { device.SoftwareVersion, device.BlueToothAddr, device.WIFIMACAddr });
                 Assert.Equal(DT50Device.DT50DeviceMode.DataMode, device.CurrentDeviceMode);
+
+                // A second device found afterwards keeps its own, and the first keeps its.
+                using (StandIn other = new StandIn("NINA-B3", "/dev/ttyUSB51", ShortEscape + " --version 3.0.2 --bt 0012F3000A0E"))
+                {
+                    DT50Device second = FindOn(other);
+                    Assert.Equal(new[] { "3.0.2", "0012F3000A0E", "" }, new[] { second.SoftwareVersion, second.BlueToothAddr, second.WIFIMACAddr });
+                    Assert.Equal(new[] { "3.0.1", "0012F3000A0B", "0012F3000A0C" }, new[] { device.SoftwareVersion, device.BlueToothAddr, device.WIFIMACAddr });
+                }
             }
         }
 
@@ -191,6 +202,13 @@ namespace DT50Tests
             using (StandIn module = new StandIn("NINA-B3", extra: ShortEscape))
             {
                 module.Freeze();
+                string error;
+                Assert.Null(Find(ShortEscapeFinder(), finder => finder.FindDt50Async_SerialPort(new SerialPort(module.Port), null), out error));
+                Assert.Equal("Timeout when reading Version_M", error);
+            }
+            // A model answer whose OK line never comes.
+            using (StandIn module = new StandIn("NINA-B3", extra: ShortEscape + " --no-ok AT+GMM"))
+            {
                 string error;
                 Assert.Null(Find(ShortEscapeFinder(), finder => finder.FindDt50Async_SerialPort(new SerialPort(module.Port), null), out error));
                 Assert.Equal("Timeout when reading Version_M", error);
