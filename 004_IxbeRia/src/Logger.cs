@@ -222,17 +222,21 @@ namespace IxbeRia
 
             LoggerArgs args = new LoggerArgs(message, tag);
 
-            if (logWorker.IsBusy)
+            // One caller at a time checks the worker and starts it or queues the message.
+            lock (messageQueue)
             {
-                messageQueue.push(args);
-            }
-            else
-            {
-                try
+                if (logWorker.IsBusy)
                 {
-                    logWorker.RunWorkerAsync(args);
+                    messageQueue.push(args);
                 }
-                catch (Exception e) { }
+                else
+                {
+                    try
+                    {
+                        logWorker.RunWorkerAsync(args);
+                    }
+                    catch (Exception e) { }
+                }
             }
            
         }
@@ -245,17 +249,20 @@ namespace IxbeRia
 
             LoggerArgs args = new LoggerArgs(message, tag, time);
 
-            if (logWorker.IsBusy)
+            lock (messageQueue)
             {
-                messageQueue.push(args);
-            }
-            else
-            {
-                try
+                if (logWorker.IsBusy)
                 {
-                    logWorker.RunWorkerAsync(args);
+                    messageQueue.push(args);
                 }
-                catch (Exception e) { }
+                else
+                {
+                    try
+                    {
+                        logWorker.RunWorkerAsync(args);
+                    }
+                    catch (Exception e) { }
+                }
             }
 
         }
@@ -279,17 +286,20 @@ namespace IxbeRia
             LoggerArgs args = new LoggerArgs(message);
 
 
-            if (logWorker.IsBusy)
+            lock (messageQueue)
             {
-                messageQueue.push(args);
-            }
-            else
-            {
-                try
+                if (logWorker.IsBusy)
                 {
-                    logWorker.RunWorkerAsync(args);
+                    messageQueue.push(args);
                 }
-                catch (Exception e) { }
+                else
+                {
+                    try
+                    {
+                        logWorker.RunWorkerAsync(args);
+                    }
+                    catch (Exception e) { }
+                }
             }
            
         }
@@ -331,7 +341,7 @@ namespace IxbeRia
                 {
                     using (var archivedLog = new StreamWriter(filepath, false))
                     {
-                        archivedLog.WriteLine(time.ToString("dd/MM/yy hh:mm:ss") + "\t**LOGGER INTERNAL**\tLog Archived to  " + copy.FullName);
+                        archivedLog.WriteLine(time.ToString("dd/MM/yy HH:mm:ss") + "\t**LOGGER INTERNAL**\tLog Archived to  " + copy.FullName);
                         archivedLog.Close();
                     }
                     mSettings.LastArchiveTime = DateTime.Now;
@@ -390,12 +400,16 @@ namespace IxbeRia
 
             if (logFi.Exists && (logFi.Length >= MAX_FILEPATH_LEN_BYTES))
             {
-                if (mArchive)
+                // With archiving, archiveLog copies the log and starts it anew with its note; a log
+                // it could not copy is kept.
+                if (!mArchive || archiveLog(time))
                 {
-                    archiveLog(time);
+                    if (!mArchive)
+                    {
+                        logFi.Delete();
+                    }
+                    log("Logger", "File was over " + MAX_FILEPATH_LEN_BYTES +" bytes. File has been cleared");
                 }
-                logFi.Delete();
-                log("Logger", "File was over " + MAX_FILEPATH_LEN_BYTES +" bytes. File has been cleared");
             }
 
             Int32 tries = 10;
@@ -403,14 +417,14 @@ namespace IxbeRia
             {
                 try
                 {
-                    File.AppendAllText(filepath, time.ToString("dd/MM/yy hh:mm:ss")  + "\t" + tag + "\t" + toLog + "\r\n");
+                    File.AppendAllText(filepath, time.ToString("dd/MM/yy HH:mm:ss")  + "\t" + tag + "\t" + toLog + "\r\n");
                 }
                 catch (Exception e)
                 {
                     tries--;
                     if (tries <= 0)
                     {
-                        DumpError(TAG, "Unable to log message! Err: " + e.Message + "\r\n\t" + time.ToString("dd/MM/yy hh:mm:ss") + "\t" + tag + "\t" + toLog);
+                        DumpError(TAG, "Unable to log message! Err: " + e.Message + "\r\n\t" + time.ToString("dd/MM/yy HH:mm:ss") + "\t" + tag + "\t" + toLog);
                     }
                     else
                     {
@@ -426,10 +440,8 @@ namespace IxbeRia
                 // Check to see if day or month has changed since the last archive
                 if ((DateTime.Now.Day != mSettings.LastArchiveTime.Day) || (DateTime.Now.Month != mSettings.LastArchiveTime.Month))
                 {
-                    if (archiveLog(time))
-                    {
-                        logFi.Delete();
-                    }
+                    // archiveLog starts the log anew with its "Log Archived to" line.
+                    archiveLog(time);
                 }
             }
 
@@ -460,15 +472,19 @@ namespace IxbeRia
          */
         private void bwLogWorker_RunWorkerComplete(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (messageQueue.count() > 0)
+            // A log call may have started the worker meanwhile; its completion takes the queue.
+            lock (messageQueue)
             {
-                try
+                if (messageQueue.count() > 0 && !logWorker.IsBusy)
                 {
-                    logWorker.RunWorkerAsync(messageQueue.pop());
-                }
-                catch (Exception err)
-                {
+                    try
+                    {
+                        logWorker.RunWorkerAsync(messageQueue.pop());
+                    }
+                    catch (Exception err)
+                    {
 
+                    }
                 }
             }
         }
@@ -646,14 +662,14 @@ namespace IxbeRia
                         }
                         catch (Exception e)
                         {
-                            Logger.DumpError(TAG, "Unable to read property: " + setting.Attributes[ATT_NAME] + ". Error parsing or Invalid Value: " + setting.InnerText);
+                            Logger.DumpError(TAG, "Unable to read property: " + setting.Attributes[ATT_NAME].Value + ". Error parsing or Invalid Value: " + setting.InnerText);
                             continue;
                         }
 
                     }
                     else
                     {
-                        Logger.DumpError(TAG, "Unable to read property: " + setting.Attributes[ATT_NAME] + ". Expected Type: " + VAL_LONG + " Actual: " + setting.Attributes[ATT_TYPE]);
+                        Logger.DumpError(TAG, "Unable to read property: " + setting.Attributes[ATT_NAME].Value + ". Expected Type: " + VAL_LONG + " Actual: " + setting.Attributes[ATT_TYPE].Value);
                         continue;
                     }
 
@@ -670,14 +686,14 @@ namespace IxbeRia
                         }
                         catch (Exception e)
                         {
-                            Logger.DumpError(TAG, "Unable to read property: " + setting.Attributes[ATT_NAME] + ". Error Parsing Or Invalid Value: " + setting.InnerText);
+                            Logger.DumpError(TAG, "Unable to read property: " + setting.Attributes[ATT_NAME].Value + ". Error Parsing Or Invalid Value: " + setting.InnerText);
                             continue;
                         }
 
                     }
                     else
                     {
-                        Logger.DumpError(TAG, "Unable to read property: " + setting.Attributes[ATT_NAME] + ". Expected Type: " + VAL_INT + " Actual: " + setting.Attributes[ATT_TYPE]);
+                        Logger.DumpError(TAG, "Unable to read property: " + setting.Attributes[ATT_NAME].Value + ". Expected Type: " + VAL_INT + " Actual: " + setting.Attributes[ATT_TYPE].Value);
                         continue;
                     }
                 }

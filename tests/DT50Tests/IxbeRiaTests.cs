@@ -45,6 +45,31 @@ namespace DT50Tests
             Logger.getInstance().log("Tag", "by name");
             Assert.True(WaitForText(named, "\tTag\tby name"));
 
+            // Two callers at once, each round while the logger is idle: each line is written.
+            string shared = Fresh("logger-threads.log");
+            Logger both = Logger.getInstance(shared);
+            int round = 0;
+            Thread[] callers = Enumerable.Range(0, 2).Select(t => new Thread(() =>
+            {
+                for (int i = 1; i <= 200; i++)
+                {
+                    while (Volatile.Read(ref round) < i)
+                    {
+                        Thread.SpinWait(20);
+                    }
+                    both.log("T" + t, "line " + i);
+                }
+            })).ToArray();
+            Array.ForEach(callers, caller => caller.Start());
+            for (int i = 1; i <= 200; i++)
+            {
+                Volatile.Write(ref round, i);
+                Thread.Sleep(10);
+            }
+            Array.ForEach(callers, caller => caller.Join());
+            SpinWait.SpinUntil(() => File.Exists(shared) && File.ReadAllLines(shared).Length == 401, 10000);
+            Assert.Equal(401, File.ReadAllLines(shared).Length);
+
             Logger.DumpError("Tag", "dumped");
             Assert.True(WaitForText("Logger.dll.errors.log", "ERROR:\tdumped"));
         }
