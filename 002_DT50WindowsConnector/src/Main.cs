@@ -399,7 +399,7 @@ namespace DT50WindowsConnector
         private void tbGPIOWrite1_Click(object sender, EventArgs e)
         {
             int[] outputpin = mDt50.getOutputPinNumbers();
-            if (tbOutputIO1.Text == null)
+            if (tbOutputIO1.SelectedIndex == -1)
             {
                 writeOutput("UI Error", "Please enter proper value ON or OFF");
                 return;
@@ -419,7 +419,7 @@ namespace DT50WindowsConnector
         private void tbGPIOWrite2_Click(object sender, EventArgs e)
         {
             int[] outputpin = mDt50.getOutputPinNumbers();
-            if ( tbOutputIO1.Text == null)
+            if (tbOutputIO2.SelectedIndex == -1)
             {
                 writeOutput("UI Error", "Please enter proper value ON or OFF");
                 return;
@@ -511,7 +511,10 @@ namespace DT50WindowsConnector
                         }
                     }
                 }
+                dev.Dispose();
             }
+            devices.Dispose();
+            myDevices.Dispose();
             // The result holds only the matches. It is empty when no entity matches or no ports
             // exist.
             foundDeviceNames = new string[found];
@@ -546,13 +549,14 @@ namespace DT50WindowsConnector
                 else
                 {
                     this.writeOutput("Discovery", "Found Unknown DT50");
+                    this.bConnect.Enabled = true;
                 }
             }
             else
             {
                 this.writeOutput("Discovery", "Failed to find DT50: " + errorMessage);
-                // Connect is re-enabled here only after a failed search. After a successful search
-                // the connection-state events drive the buttons.
+                // Connect is re-enabled here after a failed search or an unknown device. After a
+                // connection starts, the connection-state events drive the buttons.
                 this.bConnect.Enabled = true;
             }
             // The handler is removed after every search. Because bConnect_Click subscribes again
@@ -805,7 +809,7 @@ namespace DT50WindowsConnector
                     if (command.Contains(Convert.ToString(intputpin[0])))
                     {
                         // A level of "0" selects index 0 (OFF) and "1" selects index 1 (ON). Any
-                        // other level selects index 2.
+                        // other level clears the box.
                         if (newResponse == "0")
                         {
                             tbInputIO1.SelectedIndex = 0;
@@ -816,7 +820,7 @@ namespace DT50WindowsConnector
                         }
                         else
                         {
-                            tbInputIO1.SelectedIndex = 2;
+                            tbInputIO1.SelectedIndex = -1;
                         }
                     }
                     else if (command.Contains(Convert.ToString(intputpin[1])))
@@ -831,7 +835,7 @@ namespace DT50WindowsConnector
                         }
                         else
                         {
-                            tbInputIO2.SelectedIndex = 2;
+                            tbInputIO2.SelectedIndex = -1;
                         }
                     }
                     else if (command.Contains(Convert.ToString(outputpin[0])))
@@ -846,7 +850,7 @@ namespace DT50WindowsConnector
                         }
                         else
                         {
-                            tbOutputIO1.SelectedIndex = 2;
+                            tbOutputIO1.SelectedIndex = -1;
                         }
                     }
                     else if (command.Contains(Convert.ToString(outputpin[1])))
@@ -861,7 +865,7 @@ namespace DT50WindowsConnector
                         }
                         else
                         {
-                            tbOutputIO2.SelectedIndex = 2;
+                            tbOutputIO2.SelectedIndex = -1;
                         }
                     }
                 }
@@ -905,7 +909,7 @@ namespace DT50WindowsConnector
                         }
                         else
                         {
-                            tbOutputIO1.SelectedIndex = 2;
+                            tbOutputIO1.SelectedIndex = -1;
                         }
                     }
                     else if (newResponse == Convert.ToString(outputpin[1]))
@@ -920,7 +924,7 @@ namespace DT50WindowsConnector
                         }
                         else
                         {
-                            tbOutputIO2.SelectedIndex = 2;
+                            tbOutputIO2.SelectedIndex = -1;
                         }
                     }
                     else if (newResponse == Convert.ToString(intputpin[0]))
@@ -935,7 +939,7 @@ namespace DT50WindowsConnector
                         }
                         else
                         {
-                            tbInputIO1.SelectedIndex = 2;
+                            tbInputIO1.SelectedIndex = -1;
                         }
                     }
                     else if (newResponse == Convert.ToString(intputpin[1]))
@@ -950,7 +954,7 @@ namespace DT50WindowsConnector
                         }
                         else
                         {
-                            tbInputIO2.SelectedIndex = 2;
+                            tbInputIO2.SelectedIndex = -1;
                         }
                     }
                 }
