@@ -190,7 +190,7 @@ namespace DT50Tests
         [Fact]
         public void ReadIoShowsThatInputsLevel()
         {
-            using (StandIn module = new StandIn("ODIN-W2", extra: "--input 16=1 --input 17=2"))
+            using (StandIn module = new StandIn("ODIN-W2", extra: "--input 16=1 --input 17=1 --input 15=2"))
             using (MainWindow window = new MainWindow())
             {
                 window.Connect(module.Port);
@@ -202,9 +202,13 @@ namespace DT50Tests
                 window.Click("tbGPIORead1");
                 Assert.True(Ui.WaitFor(() => window.Get<ComboBox>("tbInputIO1").Text == "ON"), window.Log);
                 Assert.Equal("OFF", window.Text("tbInputIO2"));
-                // A level other than 0 or 1 clears the box.
                 window.Click("tbGPIORead2");
-                Assert.True(Ui.WaitFor(() => window.Get<ComboBox>("tbInputIO2").SelectedIndex == -1), window.Log);
+                Assert.True(Ui.WaitFor(() => window.Get<ComboBox>("tbInputIO2").Text == "ON"), window.Log);
+
+                // A level other than 0 or 1 clears the box.
+                window.Choose("tbOutputIO1", "ON");
+                window.Send("AT+UGPIOR=15");
+                Assert.True(Ui.WaitFor(() => window.Get<ComboBox>("tbOutputIO1").SelectedIndex == -1), window.Log);
             }
         }
 
