@@ -16,9 +16,9 @@ namespace IxbeRia
         private static Logger instance = null;
 
         private static string logPath = null;
-        private string filepath = AppDomain.CurrentDomain.FriendlyName + ".log" as string;
+        private string filepath = AppDomain.CurrentDomain.FriendlyName + ".log";
         private bool mVerboseEnabled = false;
-        private static long MAX_FILEPATH_LEN_BYTES = 10000000L;
+        private static long MAX_FILE_LEN_BYTES = 10000000L;
         private static String mArchivePath = "LogArchive";
         private static Boolean mArchive = false;
         
@@ -159,14 +159,14 @@ namespace IxbeRia
         }
 
         /*****
-         * Max Size of Log file in bytes. Note: Due to algorithm for checking log size vs max filepath length, 
+         * Max Size of Log file in bytes. Note: Due to algorithm for checking log size vs max file length, 
          * it is possible for log to be slightly larger then MaxFileLengthBytes. Please use MaxFileLengthMegabytes
          * if this is undesirable
          */
         public long MaxFileLengthBytes
         {
-            get { return MAX_FILEPATH_LEN_BYTES; }
-            set { MAX_FILEPATH_LEN_BYTES = value; }
+            get { return MAX_FILE_LEN_BYTES; }
+            set { MAX_FILE_LEN_BYTES = value; }
         }
 
         /*****
@@ -174,8 +174,8 @@ namespace IxbeRia
         */
         public long MaxFileLengthMegabytes
         {
-            get { return MAX_FILEPATH_LEN_BYTES / 1000000; }
-            set { MAX_FILEPATH_LEN_BYTES = value * 1000000; }
+            get { return MAX_FILE_LEN_BYTES / 1000000; }
+            set { MAX_FILE_LEN_BYTES = value * 1000000; }
         }
 
         private Logger(String filepath)
@@ -199,8 +199,8 @@ namespace IxbeRia
 
         private Logger()
         {
-            logPath = AppDomain.CurrentDomain.FriendlyName + ".log" as String;
-            instance = this as Logger;
+            logPath = AppDomain.CurrentDomain.FriendlyName + ".log";
+            instance = this;
             messageQueue = new FifoQueue<LoggerArgs>();
 
 
@@ -398,7 +398,7 @@ namespace IxbeRia
 
             FileInfo logFi = new FileInfo(logPath);
 
-            if (logFi.Exists && (logFi.Length >= MAX_FILEPATH_LEN_BYTES))
+            if (logFi.Exists && (logFi.Length >= MAX_FILE_LEN_BYTES))
             {
                 // With archiving, archiveLog copies the log and starts it anew with its note; a log
                 // it could not copy is kept.
@@ -408,7 +408,7 @@ namespace IxbeRia
                     {
                         logFi.Delete();
                     }
-                    log("Logger", "File was over " + MAX_FILEPATH_LEN_BYTES +" bytes. File has been cleared");
+                    log("Logger", "File was over " + MAX_FILE_LEN_BYTES +" bytes. File has been cleared");
                 }
             }
 
@@ -501,11 +501,11 @@ namespace IxbeRia
         {
             try
             {
-                var writeDumpLog1 = new FileInfo(ERR_FILENAME).FullName;
-                using (StreamWriter writetext1 = File.AppendText(writeDumpLog1))
+                var errorLogPath = new FileInfo(ERR_FILENAME).FullName;
+                using (StreamWriter errorLog = File.AppendText(errorLogPath))
                 {
-                    writetext1.WriteLine(DateTime.Now.ToString("yyyy-MM-dd_HH:mm:ss:fff") + "\t" + "ERROR:\t" + error);
-                    writetext1.Close();
+                    errorLog.WriteLine(DateTime.Now.ToString("yyyy-MM-dd_HH:mm:ss:fff") + "\t" + "ERROR:\t" + error);
+                    errorLog.Close();
                 }
             }
             catch (Exception e)
