@@ -51,8 +51,7 @@ namespace FenreTra
         {
           // In any other state the buffer is taken as the echo. Only CR is removed before
           // comparing, so an echo still holding a line feed sets ParseError.
-          mReadCommand = responseBuffer;
-          mReadCommand = mReadCommand.Replace(CR, "");
+          mReadCommand = responseBuffer.Replace(CR, "");
 
           if (!mCommand.Replace(CR, "").Equals(mReadCommand))
           {

@@ -892,7 +892,6 @@ namespace FenreTra
                                 args.Port.Write(cmd.Command);
                                 startTime = DateTime.Now;
                                 result = AtMessage.ParseState.Incomplete;
-                                received = "";
                                 while (result != AtMessage.ParseState.Complete)
                                 {
                                     //look for appropriate responses from the DT50M
@@ -971,7 +970,6 @@ namespace FenreTra
                                 args.Port.Write(cmd4.Command);
                                 startTime = DateTime.Now;
                                 result = AtMessage.ParseState.Incomplete;
-                                received = "";
                                 while (result != AtMessage.ParseState.Complete)
                                 {
                                     //look for appropriate responses from the DT50M
@@ -1345,7 +1343,7 @@ namespace FenreTra
                 BackgroundWorker bw = sender as BackgroundWorker;
                 DateTime startTime;
 
-                string mLastSerialData = string.Empty;
+                string lastSerialData = string.Empty;
                 DT50DeviceMode modeRequested = DT50DeviceMode.Unknown;
                 string stringToSend = string.Empty;
                 AtMessage atMessageSent = null;
@@ -1466,18 +1464,18 @@ namespace FenreTra
                         {
                             //read all the available serial port input
                             //if there is any input, notify the user
-                            mLastSerialData = string.Empty;
+                            lastSerialData = string.Empty;
                             try
                             {
-                                mLastSerialData = mPort.ReadExisting();
+                                lastSerialData = mPort.ReadExisting();
                             }
                             catch (TimeoutException) { }
 
-                            if (!mLastSerialData.Equals(string.Empty))
+                            if (!lastSerialData.Equals(string.Empty))
                             {
                                 // A copy is passed to the UI thread so that the worker's variable
                                 // can be reused on the next pass.
-                                string toNotify = string.Copy(mLastSerialData);
+                                string toNotify = string.Copy(lastSerialData);
                                 bw.ReportProgress(WORKER_EVENT_DATA, toNotify);
                             }
 
@@ -1505,7 +1503,7 @@ namespace FenreTra
                         {
                             //read the latest serial data response and pass it back to the user
                             //this includes actual responses to commands and unsolicited events from the device
-                            mLastSerialData = string.Empty;
+                            lastSerialData = string.Empty;
                             try
                             {
                                 // In AT mode every complete line waiting in the buffer is reported
@@ -1513,10 +1511,9 @@ namespace FenreTra
                                 // a line with no CRLF yet ends this loop through the read timeout.
                                 while (mPort.BytesToRead > 0)
                                 {
-                                    mLastSerialData = string.Empty;
-                                    mLastSerialData = mPort.ReadTo(DT50_AT_RESPONSE_DELIM);
+                                    lastSerialData = mPort.ReadTo(DT50_AT_RESPONSE_DELIM);
 
-                                    string toNotify = string.Copy(mLastSerialData);
+                                    string toNotify = string.Copy(lastSerialData);
                                     bw.ReportProgress(WORKER_EVENT_ATEVENT, toNotify);
                                 }
                             }
@@ -1558,17 +1555,17 @@ namespace FenreTra
                                     && !result.Equals(AtMessage.ParseState.ParseError)
                                     && !result.Equals(AtMessage.ParseState.Timeout))
                                 {
-                                    mLastSerialData = string.Empty;
+                                    lastSerialData = string.Empty;
                                     try
                                     {
-                                        mLastSerialData = mPort.ReadTo(DT50_AT_RESPONSE_DELIM);
+                                        lastSerialData = mPort.ReadTo(DT50_AT_RESPONSE_DELIM);
                                     }
                                     catch (Exception) { }
 
-                                    if (!mLastSerialData.Equals(string.Empty))
+                                    if (!lastSerialData.Equals(string.Empty))
                                     {
                                         //pass the line of data into the command for parsing
-                                        result = atMessageSent.parseResponse(mLastSerialData);
+                                        result = atMessageSent.parseResponse(lastSerialData);
                                     }
 
                                     // The limit is the timeout given when this command was

@@ -53,10 +53,9 @@ namespace FenreTra
                 mPort.Write(mAtEscapeSeq);
                 Thread.Sleep(mAtEscapeSilenceMs);
 
-                string response = String.Empty;
                 // The first delimited reply is checked only for an error; success needs a second
                 // reply containing OK. A read timeout here becomes the wrapped exception below.
-                response = mPort.ReadTo(DT50_AT_RESPONSE_DELIM);
+                string response = mPort.ReadTo(DT50_AT_RESPONSE_DELIM);
                 if (response.Contains(AtMessage.AT_RESPONSE_ERROR))
                 {
                     return false;
@@ -120,10 +119,9 @@ namespace FenreTra
                         throw new Exception("Error Parsing Device Response");
                     }
 
-                    DateTime now = DateTime.Now;
                     // The deadline is measured from when the command was written, using wall-clock
                     // DateTime.Now, so a clock change during the wait shifts it.
-                    if (now - start >= TimeSpan.FromMilliseconds(mAtResponseTimeoutMs))
+                    if (DateTime.Now - start >= TimeSpan.FromMilliseconds(mAtResponseTimeoutMs))
                     {
                         throw new Exception("Timed out waiting for Data Mode Confirmation");
                     }
