@@ -324,7 +324,7 @@ namespace DT50WindowsConnector
         /// answers arrive through DT50_ReceivedAtResponse and fill the I/O combo boxes. Pin numbers
         /// come from the device object, index 0 for I/O 1 and index 1 for I/O 2.
         /// </summary>
-        private void tbConfig2_Click(object sender, EventArgs e)
+        private void tbConfigIO_Click(object sender, EventArgs e)
         {
             int[] inputpin = mDt50.getInputPinNumbers();
             int[] outputpin = mDt50.getOutputPinNumbers();
@@ -484,8 +484,7 @@ namespace DT50WindowsConnector
             string[] filterList = mAvailablePorts;
 
             // Create empty arrays the size of available COM ports
-            ushort maxSize = (ushort)filterList.Length;
-            string[] foundDeviceNames = new string[maxSize];
+            string[] foundDeviceNames = new string[filterList.Length];
 
             ManagementClass myDevices = new ManagementClass("Win32_PnPEntity");
             ManagementObjectCollection devices = myDevices.GetInstances();
@@ -518,9 +517,9 @@ namespace DT50WindowsConnector
             // The result holds only the matches. It is empty when no entity matches or no ports
             // exist.
             foundDeviceNames = new string[found];
-            for (ushort woo = 0; woo < found; woo++)
+            for (ushort i = 0; i < found; i++)
             {
-                foundDeviceNames[woo] = foundDevices.ElementAt(woo);
+                foundDeviceNames[i] = foundDevices.ElementAt(i);
             }
 
             return foundDeviceNames;
@@ -576,8 +575,7 @@ namespace DT50WindowsConnector
             {
                 toWrite = toWrite + "\r";
             }
-            string origStr = toWrite;
-            foreach (char c in origStr)
+            foreach (char c in toWrite)
             {
                 // Control characters below 32 other than CR, LF and tab are shown as their hex
                 // code in angle brackets, so ESC appears as "<1b>". This keeps unprintable bytes
@@ -780,7 +778,7 @@ namespace DT50WindowsConnector
         protected void CommandDcode(AtMessage response)
         {
             string command = response.Command;
-            string response_ = response.ResponseData;
+            string responseData = response.ResponseData;
             if (mDt50.DeviceClass.Equals(DT50Device.DT50DeviceClass.DT50B))
             {
                 if (command.Contains("AMRS"))             //"AT*amrs"
@@ -789,7 +787,7 @@ namespace DT50WindowsConnector
                     {
                         // In the DT50-B read-settings answer, every field is a 1-based index into
                         // its combo box. A reply field of 1 therefore selects item 0.
-                        string[] newResponse = response_.Split('\r')[0].Split(':')[1].Split(',');
+                        string[] newResponse = responseData.Split('\r')[0].Split(':')[1].Split(',');
                         // Int32.Parse throws if a field is not a number, and so does a field index
                         // past the end. This applies to every field read below.
                         Setting.BlueToothBaudrate.SelectedIndex = Int32.Parse(newResponse[0]) - 1;
@@ -803,10 +801,10 @@ namespace DT50WindowsConnector
                 {
                     // The DT50-B pin-read answer carries only the level. The pin is identified by
                     // looking for its number in the command text that was sent.
-                    string newResponse = response_.Split('\r')[0].Split(':')[1].Split(',')[0];
-                    int[] intputpin = mDt50.getInputPinNumbers();
+                    string newResponse = responseData.Split('\r')[0].Split(':')[1].Split(',')[0];
+                    int[] inputpin = mDt50.getInputPinNumbers();
                     int[] outputpin = mDt50.getOutputPinNumbers();
-                    if (command.Contains(Convert.ToString(intputpin[0])))
+                    if (command.Contains(Convert.ToString(inputpin[0])))
                     {
                         // A level of "0" selects index 0 (OFF) and "1" selects index 1 (ON). Any
                         // other level clears the box.
@@ -823,7 +821,7 @@ namespace DT50WindowsConnector
                             tbInputIO1.SelectedIndex = -1;
                         }
                     }
-                    else if (command.Contains(Convert.ToString(intputpin[1])))
+                    else if (command.Contains(Convert.ToString(inputpin[1])))
                     {
                         if (newResponse == "0")
                         {
@@ -879,7 +877,7 @@ namespace DT50WindowsConnector
                         // In the DT50-M answer, baud, data bits and stop bits are matched by their
                         // item text. Parity and flow are 1-based indexes. Flow is field 1 and
                         // parity is field 4, which differs from the DT50-B order.
-                        string[] newResponse = response_.Split('\r')[0].Split(':')[1].Split(',');
+                        string[] newResponse = responseData.Split('\r')[0].Split(':')[1].Split(',');
                         Setting.BlueToothBaudrate.SelectedItem = (newResponse[0]);
                         Setting.BlueToothDataBits.SelectedItem = (newResponse[2]);
                         Setting.BlueToothStopBits.SelectedItem = (newResponse[3]);
@@ -891,9 +889,9 @@ namespace DT50WindowsConnector
                 {
                     // The DT50-M pin-read answer carries "pin,level". The pin is matched on the
                     // first field and the level is read from the second field.
-                    string newResponse = response_.Split('\r')[0].Split(':')[1].Split(',')[0];
-                    string newResponse2 = response_.Split('\r')[0].Split(':')[1].Split(',')[1];
-                    int[] intputpin = mDt50.getInputPinNumbers();
+                    string newResponse = responseData.Split('\r')[0].Split(':')[1].Split(',')[0];
+                    string newResponse2 = responseData.Split('\r')[0].Split(':')[1].Split(',')[1];
+                    int[] inputpin = mDt50.getInputPinNumbers();
                     int[] outputpin = mDt50.getOutputPinNumbers();
                     // Output pins are checked before input pins here. In the DT50-B branch above,
                     // inputs are checked first.
@@ -927,7 +925,7 @@ namespace DT50WindowsConnector
                             tbOutputIO2.SelectedIndex = -1;
                         }
                     }
-                    else if (newResponse == Convert.ToString(intputpin[0]))
+                    else if (newResponse == Convert.ToString(inputpin[0]))
                     {
                         if (newResponse2 == "0")
                         {
@@ -942,7 +940,7 @@ namespace DT50WindowsConnector
                             tbInputIO1.SelectedIndex = -1;
                         }
                     }
-                    else if (newResponse == Convert.ToString(intputpin[1]))
+                    else if (newResponse == Convert.ToString(inputpin[1]))
                     {
                         if (newResponse2 == "0")
                         {
@@ -1650,7 +1648,7 @@ namespace DT50WindowsConnector
             this.tbConfigIO.TabIndex = 3;
             this.tbConfigIO.Text = "Run I/O Configuration";
             this.tbConfigIO.UseVisualStyleBackColor = true;
-            this.tbConfigIO.Click += new System.EventHandler(this.tbConfig2_Click);
+            this.tbConfigIO.Click += new System.EventHandler(this.tbConfigIO_Click);
             // 
             // serialPort1
             // 

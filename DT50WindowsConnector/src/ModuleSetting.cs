@@ -56,13 +56,11 @@ namespace DT50WindowsConnector
         {
             if (Main.mDt50.DeviceClass.Equals(FenreTra.DT50Device.DT50DeviceClass.DT50B))
             {
-                string cmd = "AT*AMRS?\r";
-                Main.mDt50.SendAtCommandAsync(cmd, 0, 250);
+                Main.mDt50.SendAtCommandAsync("AT*AMRS?\r", 0, FenreTra.DT50Device.DT50_DEFAULT_ATMODE_RESPONSE_TIMEOUT_MS);
             }
             else if (Main.mDt50.DeviceClass.Equals(FenreTra.DT50Device.DT50DeviceClass.DT50M))
             {
-                string cmd2 = "AT+UMRS?\r";
-                Main.mDt50.SendAtCommandAsync(cmd2, 0, 250);
+                Main.mDt50.SendAtCommandAsync("AT+UMRS?\r", 0, FenreTra.DT50Device.DT50_DEFAULT_ATMODE_RESPONSE_TIMEOUT_MS);
             }
         }
 
@@ -82,7 +80,7 @@ namespace DT50WindowsConnector
                 cmd += "1,";
                 cmd += "0,\r";
                 // The dialog closes without waiting for the module's reply.
-                Main.mDt50.SendAtCommandAsync(cmd, 0, 250);
+                Main.mDt50.SendAtCommandAsync(cmd, 0, FenreTra.DT50Device.DT50_DEFAULT_ATMODE_RESPONSE_TIMEOUT_MS);
                 Close();
             }
             else if (Main.mDt50.DeviceClass.Equals(FenreTra.DT50Device.DT50DeviceClass.DT50M))
@@ -90,14 +88,14 @@ namespace DT50WindowsConnector
                 // Baud rate and data bits are sent as their text and the rest as 1-based
                 // positions, in a different field order. For example, 115200, CTS/RTS, 8, 1 and
                 // None give "AT+UMRS=115200,1,8,1,1,1\r".
-                string cmd2 = "AT+UMRS=";
-                cmd2 = cmd2 + BlueToothBaudrate.Text + ",";
-                cmd2 = cmd2 + (BlueToothFlow.SelectedIndex + 1) + ",";
-                cmd2 = cmd2 + BlueToothDataBits.Text + ",";
-                cmd2 = cmd2 + (BlueToothStopBits.SelectedIndex + 1) + ",";
-                cmd2 = cmd2 + (BlueToothParity.SelectedIndex + 1) + ",";
-                cmd2 += "1\r";
-                Main.mDt50.SendAtCommandAsync(cmd2, 0, 250);
+                string cmd = "AT+UMRS=";
+                cmd = cmd + BlueToothBaudrate.Text + ",";
+                cmd = cmd + (BlueToothFlow.SelectedIndex + 1) + ",";
+                cmd = cmd + BlueToothDataBits.Text + ",";
+                cmd = cmd + (BlueToothStopBits.SelectedIndex + 1) + ",";
+                cmd = cmd + (BlueToothParity.SelectedIndex + 1) + ",";
+                cmd += "1\r";
+                Main.mDt50.SendAtCommandAsync(cmd, 0, FenreTra.DT50Device.DT50_DEFAULT_ATMODE_RESPONSE_TIMEOUT_MS);
                 Close();
             }
         }
