@@ -801,18 +801,18 @@ namespace DT50WindowsConnector
                 {
                     // The DT50-B pin-read answer carries only the level. The pin is identified by
                     // looking for its number in the command text that was sent.
-                    string newResponse = responseData.Split('\r')[0].Split(':')[1].Split(',')[0];
+                    string level = responseData.Split('\r')[0].Split(':')[1].Split(',')[0];
                     int[] inputpin = mDt50.getInputPinNumbers();
                     int[] outputpin = mDt50.getOutputPinNumbers();
                     if (command.Contains(Convert.ToString(inputpin[0])))
                     {
                         // A level of "0" selects index 0 (OFF) and "1" selects index 1 (ON). Any
                         // other level clears the box.
-                        if (newResponse == "0")
+                        if (level == "0")
                         {
                             tbInputIO1.SelectedIndex = 0;
                         }
-                        else if (newResponse == "1")
+                        else if (level == "1")
                         {
                             tbInputIO1.SelectedIndex = 1;
                         }
@@ -823,11 +823,11 @@ namespace DT50WindowsConnector
                     }
                     else if (command.Contains(Convert.ToString(inputpin[1])))
                     {
-                        if (newResponse == "0")
+                        if (level == "0")
                         {
                             tbInputIO2.SelectedIndex = 0;
                         }
-                        else if (newResponse == "1")
+                        else if (level == "1")
                         {
                             tbInputIO2.SelectedIndex = 1;
                         }
@@ -838,11 +838,11 @@ namespace DT50WindowsConnector
                     }
                     else if (command.Contains(Convert.ToString(outputpin[0])))
                     {
-                        if (newResponse == "0")
+                        if (level == "0")
                         {
                             tbOutputIO1.SelectedIndex = 0;
                         }
-                        else if (newResponse == "1")
+                        else if (level == "1")
                         {
                             tbOutputIO1.SelectedIndex = 1;
                         }
@@ -853,11 +853,11 @@ namespace DT50WindowsConnector
                     }
                     else if (command.Contains(Convert.ToString(outputpin[1])))
                     {
-                        if (newResponse == "0")
+                        if (level == "0")
                         {
                             tbOutputIO2.SelectedIndex = 0;
                         }
-                        else if (newResponse == "1")
+                        else if (level == "1")
                         {
                             tbOutputIO2.SelectedIndex = 1;
                         }
@@ -889,19 +889,19 @@ namespace DT50WindowsConnector
                 {
                     // The DT50-M pin-read answer carries "pin,level". The pin is matched on the
                     // first field and the level is read from the second field.
-                    string newResponse = responseData.Split('\r')[0].Split(':')[1].Split(',')[0];
-                    string newResponse2 = responseData.Split('\r')[0].Split(':')[1].Split(',')[1];
+                    string pin = responseData.Split('\r')[0].Split(':')[1].Split(',')[0];
+                    string level = responseData.Split('\r')[0].Split(':')[1].Split(',')[1];
                     int[] inputpin = mDt50.getInputPinNumbers();
                     int[] outputpin = mDt50.getOutputPinNumbers();
                     // Output pins are checked before input pins here. In the DT50-B branch above,
                     // inputs are checked first.
-                    if (newResponse == Convert.ToString(outputpin[0]))
+                    if (pin == Convert.ToString(outputpin[0]))
                     {
-                        if (newResponse2 == "0")
+                        if (level == "0")
                         {
                             tbOutputIO1.SelectedIndex = 0;
                         }
-                        else if (newResponse2 == "1")
+                        else if (level == "1")
                         {
                             tbOutputIO1.SelectedIndex = 1;
                         }
@@ -910,13 +910,13 @@ namespace DT50WindowsConnector
                             tbOutputIO1.SelectedIndex = -1;
                         }
                     }
-                    else if (newResponse == Convert.ToString(outputpin[1]))
+                    else if (pin == Convert.ToString(outputpin[1]))
                     {
-                        if (newResponse2 == "0")
+                        if (level == "0")
                         {
                             tbOutputIO2.SelectedIndex = 0;
                         }
-                        else if (newResponse2 == "1")
+                        else if (level == "1")
                         {
                             tbOutputIO2.SelectedIndex = 1;
                         }
@@ -925,13 +925,13 @@ namespace DT50WindowsConnector
                             tbOutputIO2.SelectedIndex = -1;
                         }
                     }
-                    else if (newResponse == Convert.ToString(inputpin[0]))
+                    else if (pin == Convert.ToString(inputpin[0]))
                     {
-                        if (newResponse2 == "0")
+                        if (level == "0")
                         {
                             tbInputIO1.SelectedIndex = 0;
                         }
-                        else if (newResponse2 == "1")
+                        else if (level == "1")
                         {
                             tbInputIO1.SelectedIndex = 1;
                         }
@@ -940,13 +940,13 @@ namespace DT50WindowsConnector
                             tbInputIO1.SelectedIndex = -1;
                         }
                     }
-                    else if (newResponse == Convert.ToString(inputpin[1]))
+                    else if (pin == Convert.ToString(inputpin[1]))
                     {
-                        if (newResponse2 == "0")
+                        if (level == "0")
                         {
                             tbInputIO2.SelectedIndex = 0;
                         }
-                        else if (newResponse2 == "1")
+                        else if (level == "1")
                         {
                             tbInputIO2.SelectedIndex = 1;
                         }
