@@ -927,8 +927,8 @@ namespace FenreTra
                                 }
 
                                 //get the BL address
-                                AtMessage cmd3 = AtMessage_M.Create_ReadBLAddress();
-                                args.Port.Write(cmd3.Command);
+                                AtMessage cmdBlAddr = AtMessage_M.Create_ReadBLAddress();
+                                args.Port.Write(cmdBlAddr.Command);
                                 startTime = DateTime.Now;
                                 result = AtMessage.ParseState.Incomplete;
                                 while (result != AtMessage.ParseState.Complete)
@@ -943,7 +943,7 @@ namespace FenreTra
 
                                     if (!received.Equals(string.Empty))
                                     {
-                                        result = cmd3.parseResponse(received);
+                                        result = cmdBlAddr.parseResponse(received);
                                     }
 
                                     if (result.Equals(AtMessage.ParseState.ParseError))
@@ -966,8 +966,8 @@ namespace FenreTra
                                     }
                                 }
 
-                                AtMessage cmd4 = AtMessage_M.Create_ReadModel();
-                                args.Port.Write(cmd4.Command);
+                                AtMessage cmdModel = AtMessage_M.Create_ReadModel();
+                                args.Port.Write(cmdModel.Command);
                                 startTime = DateTime.Now;
                                 result = AtMessage.ParseState.Incomplete;
                                 while (result != AtMessage.ParseState.Complete)
@@ -982,7 +982,7 @@ namespace FenreTra
 
                                     if (!received.Equals(string.Empty))
                                     {
-                                        result = cmd4.parseResponse(received);
+                                        result = cmdModel.parseResponse(received);
                                     }
 
                                     if (result.Equals(AtMessage.ParseState.ParseError))
