@@ -594,9 +594,9 @@ namespace DT50WindowsConnector
                 }
             }
 
-            String toString = System.DateTime.Now.ToString("HH:mm:ss.fff") + ":" + "\t" + tag + " : " + writeString + "\n";
+            String logLine = System.DateTime.Now.ToString("HH:mm:ss.fff") + ":" + "\t" + tag + " : " + writeString + "\n";
 
-            this.tbOutput.AppendText(toString);
+            this.tbOutput.AppendText(logLine);
         }
 
         /// <summary>
